@@ -2,7 +2,7 @@
 # Stand-in for the hosts this machine lacks: Windows' registry (in Mono's file store), installed
 # AutoCAD, AutoCAD LT and BricsCAD releases with their user folders, and the installer's payload.
 # Usage: stubs/standin.sh FOLDER   (writes only into FOLDER; run the program with HOME=FOLDER and
-# MONO_REGISTRY_PATH=FOLDER/machine). Without AutoCAD or BricsCAD no palette is ever shown.
+# MONO_REGISTRY_PATH=FOLDER/machine).
 set -e
 [ $# -eq 1 ] || { echo "usage: $0 FOLDER" >&2; exit 2; }
 mkdir -p "$1"
