@@ -33,7 +33,39 @@ file()
     cat > "$1"
 }
 
-# acad PRODUCT RELEASE KEY NAME CURVER: one AutoCAD release with its own catalog palette.
+# atc NAME: an AutoCAD catalog holding one palette.
+atc()
+{
+    cat <<XML
+<?xml version="1.0" encoding="utf-8"?>
+<Catalog>
+  <Palettes>
+    <Palette>
+      <Properties>
+        <ItemName>$1</ItemName>
+      </Properties>
+    </Palette>
+  </Palettes>
+</Catalog>
+XML
+}
+
+# btc NAME: a BricsCAD catalog holding one palette.
+btc()
+{
+    cat <<XML
+<?xml version="1.0" encoding="utf-8"?>
+<Catalog>
+  <Palettes>
+    <Palette>
+      <ItemName>$1</ItemName>
+    </Palette>
+  </Palettes>
+</Catalog>
+XML
+}
+
+# acad PRODUCT RELEASE KEY NAME: one AutoCAD release with its own catalog palette.
 acad()
 {
     local user=$root/users/$1/$2
@@ -42,24 +74,14 @@ acad()
     reg "$hkcu/autodesk/$1/$2/$3/profiles" "=default"
     reg "$hkcu/autodesk/$1/$2/$3/profiles/default/general" "ToolPalettePath=%RoamableRootFolder%/Support/ToolPalette"
     reg "$hklm/autodesk/$1/$2/$3" "ProductName=$4"
-    reg "$hkcu/autodesk/$1" "CurVer=$5"
-    file "$user/Support/ToolPalette/AcTpCatalog.atc" <<XML
-<?xml version="1.0" encoding="utf-8"?>
-<Catalog>
-  <Palettes>
-    <Palette>
-      <Properties>
-        <ItemName>$4 own</ItemName>
-      </Properties>
-    </Palette>
-  </Palettes>
-</Catalog>
-XML
+    atc "$4 own" | file "$user/Support/ToolPalette/AcTpCatalog.atc"
 }
 
-acad autocad r23.1 acad-3001:411 "AutoCAD 2020" r24.0
-acad autocad r24.0 acad-4101:411 "AutoCAD 2021" r24.0
-acad "autocad lt" r24.0 acadlt-4107:411 "AutoCAD LT 2021" r24.0
+acad autocad r23.1 acad-3001:411 "AutoCAD 2020"
+acad autocad r24.0 acad-4101:411 "AutoCAD 2021"
+acad "autocad lt" r24.0 acadlt-4107:411 "AutoCAD LT 2021"
+reg "$hkcu/autodesk/autocad" "CurVer=r24.0"
+reg "$hkcu/autodesk/autocad lt" "CurVer=r24.0"
 
 # brics VERSION LOCALE FULLVERSION: one BricsCAD version with its catalog and main CUI; the CUI
 # file is named bare and lies in the second SRCHPATH folder.
@@ -72,17 +94,7 @@ brics()
     reg "$key/profiles" "CurProfile=default"
     reg "$key/profiles/default/config" "SRCHPATH=$user/Support;$user/UserDataCache" \
         "ToolPalettePath=%RoamableRootFolder%/Support/ToolPalette" "CuiFile=default.cui"
-    mkdir -p "$user/Support"
-    file "$user/Support/ToolPalette/BcTpCatalog.btc" <<XML
-<?xml version="1.0" encoding="utf-8"?>
-<Catalog>
-  <Palettes>
-    <Palette>
-      <ItemName>$3 own</ItemName>
-    </Palette>
-  </Palettes>
-</Catalog>
-XML
+    btc "$3 own" | file "$user/Support/ToolPalette/BcTpCatalog.btc"
     file "$user/UserDataCache/default.cui" <<XML
 <?xml version="1.0" encoding="utf-8"?>
 <CustSection>
@@ -182,29 +194,9 @@ for tree in Pal LtPal
 do
     echo "$tree palette" | file "$pay/$tree/Palettes/フォーマット変換.atc"
     echo "$tree image" | file "$pay/$tree/Palettes/Images/convert.txt"
-    file "$pay/${tree}_diff.atc" <<XML
-<?xml version="1.0" encoding="utf-8"?>
-<Catalog>
-  <Palettes>
-    <Palette>
-      <Properties>
-        <ItemName>フォーマット変換</ItemName>
-      </Properties>
-    </Palette>
-  </Palettes>
-</Catalog>
-XML
+    atc フォーマット変換 | file "$pay/${tree}_diff.atc"
 done
 palette マイクロアーツ FormatConvert convert-id | file "$pay/BrxPal/$shared"
 echo "BrxPal image" | file "$pay/BrxPal/Palettes/Images/convert.txt"
-file "$pay/BrxPal_diff.btc" <<XML
-<?xml version="1.0" encoding="utf-8"?>
-<Catalog>
-  <Palettes>
-    <Palette>
-      <ItemName>マイクロアーツ</ItemName>
-    </Palette>
-  </Palettes>
-</Catalog>
-XML
+btc マイクロアーツ | file "$pay/BrxPal_diff.btc"
 partial MM_FormatConvert FORMATCONVERT | file "$pay/Cui/diff.cui"
