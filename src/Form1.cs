@@ -327,8 +327,10 @@ namespace BuildToolPalette
 
         /// <summary>
         /// Walks HKCU\Software\Autodesk\AutoCAD[ LT]\&lt;release&gt;\&lt;CurVer&gt; for each
-        /// installed release. A missing key or value throws NullReferenceException, which ends the
-        /// scan there. The return value tells whether at least one release was read completely.
+        /// installed release. A missing key or value throws NullReferenceException or
+        /// ArgumentNullException, which ends the scan there and drops the release read in part, so
+        /// the lists stay index-aligned. The return value tells whether at least one release was
+        /// read completely.
         /// </summary>
         private bool searchAcadSupportPath(Boolean LT, ref List<string> VerList, ref List<string> PalPathList, ref List<string> CuiPathList, ref int CurVer)
         {
@@ -397,8 +399,9 @@ namespace BuildToolPalette
                 }
                 RegKey1.Close();
             }
-            catch (System.NullReferenceException)
+            catch (System.Exception e) when (e is System.NullReferenceException || e is System.ArgumentNullException)
             {
+                VerList.RemoveRange(PalPathList.Count, VerList.Count - PalPathList.Count);
             }
             return flag;
         }
@@ -406,7 +409,7 @@ namespace BuildToolPalette
         /// <summary>
         /// Same walk for BricsCAD under HKCU\Software\Bricsys\BricsCAD, also resolving the CUI file
         /// from the current profile's Config key. A missing key or value ends the scan as a
-        /// NullReferenceException.
+        /// NullReferenceException or ArgumentNullException, dropping the version read in part.
         /// </summary>
         private bool searchBricsSupportPath(Boolean LT, ref List<string> VerList, ref List<string> PalPathList, ref List<string> CuiPathList, ref int CurVer)
         {
@@ -500,8 +503,10 @@ namespace BuildToolPalette
                 }
                 RegKey1.Close();
             }
-            catch (System.NullReferenceException)
+            catch (System.Exception e) when (e is System.NullReferenceException || e is System.ArgumentNullException)
             {
+                VerList.RemoveRange(CuiPathList.Count, VerList.Count - CuiPathList.Count);
+                PalPathList.RemoveRange(CuiPathList.Count, PalPathList.Count - CuiPathList.Count);
             }
             return flag;
         }

@@ -53,6 +53,13 @@ namespace BuildToolPalette.Tests
             {
                 Assert.Single(Values(User(release + "/Support/ToolPalette/AcTpCatalog.atc"), "ItemName"), "フォーマット変換");
             }
+
+            // A release without ToolPalettePath ends the scan there and is not listed; LT still is.
+            DropValue(Key("autodesk/autocad/r24.0/acad-4101:411/profiles/default/general"), "ToolPalettePath");
+            Start("-i", Payload("Pal"), Payload("LtPal"));
+            Window("AutoCAD LT 2021");
+            Click("キャンセル");
+            Exited();
         }
 
         [Fact]
@@ -100,6 +107,14 @@ namespace BuildToolPalette.Tests
             string installed = Snapshot("users/bricscad");
             BricsInstall();
             Assert.Equal(installed, Snapshot("users/bricscad"));
+
+            // The version that the scan reads last (folder order) lacks CuiFile; the one before it is still listed.
+            string[] versions = Directory.GetDirectories(Key("bricsys/bricscad"));
+            DropValue(Directory.GetDirectories(versions[1], "config", SearchOption.AllDirectories)[0], "CuiFile");
+            Start("-ib", Payload("BrxPal"), Payload("Cui"));
+            Window(Values(Directory.GetDirectories(versions[0])[0] + "/values.xml", "value").Single());
+            Click("キャンセル");
+            Exited();
         }
 
         [Fact]
@@ -261,6 +276,18 @@ namespace BuildToolPalette.Tests
         private string Snapshot(string folder)
         {
             return string.Join("\n", Directory.GetFiles(Path.Combine(mFolder, folder), "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal).Select(f => f + "\n" + File.ReadAllText(f)));
+        }
+
+        private static void DropValue(string key, string name)
+        {
+            XDocument values = XDocument.Load(key + "/values.xml");
+            values.Descendants("value").Where(v => (string)v.Attribute("name") == name).Remove();
+            values.Save(key + "/values.xml");
+        }
+
+        private string Key(string path)
+        {
+            return Path.Combine(mFolder, ".mono/registry/CurrentUser/software", path);
         }
 
         private string User(string path)
