@@ -142,8 +142,6 @@ namespace BuildToolPalette
                     mCheckBoxList[i].AutoSize = true;
                     mCheckBoxList[i].Checked = true;
                     mCheckBoxList[i].CheckState = System.Windows.Forms.CheckState.Checked;
-                    // Rows are 22 px apart from y=64, so the third checkbox (i = 2) sits at y =
-                    // 108.
                     mCheckBoxList[i].Location = new System.Drawing.Point(25, 64 + 22 * i);
                     mCheckBoxList[i].Name = "checkBox" + i;
                     mCheckBoxList[i].Size = new System.Drawing.Size(44, 16);
@@ -178,8 +176,7 @@ namespace BuildToolPalette
                     mLtFlagList.Add(true);
                 }
                 // Reached only when a search added at least one entry, so chkNum - 1 is the last
-                // checkbox. With two entries the last one is at y=86, the buttons at 116, and the
-                // client height is 151.
+                // checkbox.
                 buttonArranged.Location = new Point(79, mCheckBoxList[chkNum - 1].Location.Y + 30);
                 buttonCancel.Location = new Point(176, mCheckBoxList[chkNum - 1].Location.Y + 30);
                 ClientSize = new System.Drawing.Size(332, buttonCancel.Location.Y + 35);
