@@ -12,14 +12,14 @@ namespace BuildToolPalette.Tests
     /// Each test writes a fresh stand-in, starts BuildToolPalette.exe on it as the README's start
     /// commands do, and works the form through xdotool on the X display of xvfb-run.
     /// </summary>
-    public sealed class JobTests : IDisposable
+    public sealed class FormTests : IDisposable
     {
         private const string mShared = "Palettes/マイクロアーツ_FF24AC0F-03F9-4C60-B95F-7AC2A104AB74.btc";
         private static readonly string mRoot = FindRoot(AppContext.BaseDirectory);
         private readonly string mFolder = Path.Combine(Path.GetTempPath(), "btp-" + Guid.NewGuid().ToString("N"));
         private Process mProcess;
 
-        public JobTests()
+        public FormTests()
         {
             Run("bash", Path.Combine(mRoot, "stubs", "standin.sh"), mFolder);
         }
